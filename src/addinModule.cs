@@ -335,6 +335,21 @@ namespace MiraTia.Office
 
 		#region Event Handlers
 
+		private void AddinModule_AddinInitialize(object sender)
+		{
+			addin = OfficeAddinFactory.Create(HostApplication, HostMajorVersion);
+
+			if (HostMajorVersion >= 14)
+				UpdateOffice2013CommandBar();
+			else
+				UpdateOffice2007CommandBar();
+		}
+
+		private void AddinModule_AddinFinalize(object sender)
+		{
+			addin = null;
+		}
+
 		private void cmdbarSaveAsZipButton_Click(Object Sender)
 		{
 			SaveAsZip();

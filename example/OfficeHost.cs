@@ -1,0 +1,1 @@
+static class OfficeHost { static void Main() { } }
