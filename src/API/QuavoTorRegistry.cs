@@ -23,6 +23,15 @@ namespace MiraTia.API
 			return Registry.CurrentUser.OpenSubKey(keyPath);
 		}
 
+		/// <summary>
+		/// The administrator's policy for the product, under HKEY_LOCAL_MACHINE\Software\Policies.
+		/// </summary>
+		internal static object GetPolicy(string name)
+		{
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Policies\" + keyPath.Substring(@"Software\".Length)))
+				return key == null ? null : key.GetValue(name);
+		}
+
 		internal static object GetValue(string name)
 		{
 			using (RegistryKey key = OpenKey())
