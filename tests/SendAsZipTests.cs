@@ -14,15 +14,6 @@ public class SendAsZipTests
 {
     private const string Content = "quarterly figures";
 
-    static SendAsZipTests()
-    {
-        // The runner loads Courier.dll from a shadow copy, where Mono looks for the native stand-ins.
-        string shadow = Path.GetDirectoryName(typeof(Misc).Assembly.Location);
-        if (!File.Exists(Path.Combine(shadow, "libuser32.so")))
-            foreach (string so in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "lib*.so"))
-                File.Copy(so, Path.Combine(shadow, Path.GetFileName(so)));
-    }
-
     private static string Temp()
     {
         return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
