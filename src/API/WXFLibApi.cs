@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
+using MiraTia.Utils;
 
 namespace MiraTia.API
 {
@@ -66,25 +67,45 @@ namespace MiraTia.API
 			}
 		}
 
+		/// <summary>The watermark's text, kept under the product key; "CONFIDENTIAL" until set.</summary>
+		internal static string WatermarkText
+		{
+			get { return QuavoTorRegistry.GetValue("WatermarkText") as string ?? "CONFIDENTIAL"; }
+		}
+
+		/// <summary>
+		/// Shows the provider's options and gives false when they are cancelled: the watermark's
+		/// text, kept on OK. PDF conversion has none to show.
+		/// </summary>
 		public static bool ShowConversionOptionWithoutSet(IntPtr owner, WzSvcProviderIDs id, WzSvcProviderCaps caps)
 		{
-			throw new NotImplementedException();
+			if (!IsWatermark(id))
+				return true;
+			using (var dialog = new WatermarkDialog(WatermarkText))
+			{
+				if (dialog.ShowDialog(new Win32Window(owner)) != DialogResult.OK)
+					return false;
+				QuavoTorRegistry.SetValue("WatermarkText", dialog.TextBox.Text);
+				return true;
+			}
 		}
-	}
 
-	public class ConversionProgressBar : Utils.DialogForm
-	{
-		public static bool ShowProgessBar(string[] files, IWin32Window owner, string title, Icon icon)
+		private sealed class WatermarkDialog : DialogForm
 		{
-			throw new NotImplementedException();
-		}
-	}
+			public readonly TextBox TextBox;
 
-	public static class AdminPolicyMessage
-	{
-		public static void ShowDisableConversionDialog(IWin32Window owner, string title, Icon icon)
-		{
-			throw new NotImplementedException();
+			public WatermarkDialog(string text)
+			{
+				Text = "Watermark";
+				ClientSize = new Size(360, 110);
+				var label = new Label { Text = "Text of the watermark on each page:", Location = new Point(12, 15), Size = new Size(336, 20) };
+				TextBox = new TextBox { Name = "textWatermark", Text = text, Location = new Point(12, 38), Size = new Size(336, 20) };
+				var okButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(192, 72) };
+				var cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(273, 72) };
+				Controls.AddRange(new Control[] { label, TextBox, okButton, cancelButton });
+				AcceptButton = okButton;
+				CancelButton = cancelButton;
+			}
 		}
 	}
 }
