@@ -48,7 +48,7 @@ namespace MiraTia.API
 				return ValidateFileResult.VFN_EMPTY;
 			if (filespec.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
 				return ValidateFileResult.VFN_INVALID;
-			string folder = Path.GetDirectoryName(filespec);
+			string folder = Path.GetDirectoryName(filespec) ?? "";
 			string name = Path.GetFileName(filespec);
 			if (folder.Length > 0 && flag == ValidateFileFlag.VFN_NOPATH)
 				return ValidateFileResult.VFN_HAS_PATH;
