@@ -34,9 +34,9 @@ namespace MiraTia.Office
 
         internal PowerPoint.PpSaveAsFileType GetDefaultFormat()
         {
-            // A missing value, or one that does not convert to the enum, falls back to
-            // ppSaveAsPresentation.
-            PowerPoint.PpSaveAsFileType? format = GetRegistryValue("Options", "DefaultFormat") as PowerPoint.PpSaveAsFileType?;
+            // A missing value, or one that is not a DWORD, falls back to ppSaveAsPresentation. The
+            // DWORD reads back as a boxed int, which is unboxed before it becomes the enum.
+            PowerPoint.PpSaveAsFileType? format = (PowerPoint.PpSaveAsFileType?)(GetRegistryValue("Options", "DefaultFormat") as int?);
             return (format == null ? PowerPoint.PpSaveAsFileType.ppSaveAsPresentation : (PowerPoint.PpSaveAsFileType)format);
         }
 

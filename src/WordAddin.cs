@@ -14,7 +14,7 @@ namespace MiraTia.Office
 
         protected override OfficeDocument GetActiveDocument()
         {
-            throw new System.NotImplementedException();
+            return new WordDocument(this, app, app.ActiveDocument);
         }
     }
 }

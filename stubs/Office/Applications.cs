@@ -9,6 +9,8 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Core = Microsoft.Office.Core;
 using Excel = Microsoft.Office.Interop.Excel;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace OfficeStubs
 {
@@ -118,5 +120,91 @@ namespace OfficeStubs
         {
             return Document.Save();
         }
+    }
+
+    /// <summary>PowerPoint: the presentation is the file given, or a new Presentation1.</summary>
+    [ComVisible(true)]
+    public class PowerPointApplication : PowerPoint._Application, PowerPoint._Presentation
+    {
+        public PowerPointApplication(string file)
+        {
+            Document = new StubDocument(file, "Presentation1", ".pptx");
+        }
+
+        public StubDocument Document { get; private set; }
+        public Core.MsoTriState Visible { get; set; }
+
+        public PowerPoint._Presentation ActivePresentation { get { return ComObject.Wrap<PowerPoint._Presentation>(this); } }
+
+        /// <summary>FileDialog(type), reached late-bound. It is handed out plain: Mono cannot late-bind a COM object.</summary>
+        [System.Runtime.CompilerServices.IndexerName("FileDialog")]
+        public StubFileDialog this[PowerPoint.PpFileDialogType type] { get { return new StubFileDialog(Document); } }
+
+        string PowerPoint._Presentation.FullName { get { return Document.FullName; } }
+        string PowerPoint._Presentation.Name { get { return Document.Name; } }
+        void PowerPoint._Presentation.SaveCopyAs(string fileName, PowerPoint.PpSaveAsFileType format, Core.MsoTriState embedFonts)
+        {
+            Document.WriteTo(fileName);
+        }
+    }
+
+    /// <summary>PowerPoint's save FileDialog: Show (-1 when a name is chosen), then Execute saves there.</summary>
+    public class StubFileDialog
+    {
+        private readonly StubDocument document;
+        private string chosen;
+
+        public StubFileDialog(StubDocument document)
+        {
+            this.document = document;
+        }
+
+        public string InitialFileName { get; set; }
+
+        public int Show()
+        {
+            using (var dialog = new SaveFileDialog { FileName = InitialFileName })
+            {
+                if (dialog.ShowDialog() != DialogResult.OK)
+                    return 0;
+                chosen = Path.GetFullPath(dialog.FileName);
+                return -1;
+            }
+        }
+
+        public void Execute()
+        {
+            document.WriteTo(chosen);
+            document.FullName = chosen;
+        }
+    }
+
+    /// <summary>Word: the document is the file given, or a new Document1.</summary>
+    [ComVisible(true)]
+    public class WordApplication : Word._Application, Word.Document, Word.Options, Word.Range
+    {
+        public WordApplication(string file)
+        {
+            Document = new StubDocument(file, "Document1", ".docx");
+        }
+
+        public StubDocument Document { get; private set; }
+        public bool Visible { get; set; }
+
+        public Word.Document ActiveDocument { get { return ComObject.Wrap<Word.Document>(this); } }
+        public Word.Options Options { get { return this; } }
+
+        string Word.Options.get_DefaultFilePath(Word.WdDefaultFilePath path)
+        {
+            return Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+        }
+
+        string Word.Document.FullName { get { return Document.FullName; } }
+        string Word.Document.Name { get { return Document.Name; } }
+        Word.Range Word.Document.Content { get { return this; } }
+        void Word.Document.Save() { Document.Save(); }
+
+        string Word.Range.Text { get { return Document.Text; } }
+        void Word.Range.ExportFragment(string fileName, Word.WdSaveFormat format) { Document.WriteTo(fileName); }
     }
 }
