@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -13,21 +14,14 @@ using System.Windows.Forms;
 static class Dialogs
 {
     private static readonly Thread thread;
-    private static readonly Queue<Action> work = new Queue<Action>();
-    private static readonly AutoResetEvent ready = new AutoResetEvent(false);
+    private static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
 
     static Dialogs()
     {
         thread = new Thread(() =>
         {
-            for (;;)
-            {
-                ready.WaitOne();
-                Action next;
-                lock (work)
-                    next = work.Dequeue();
+            foreach (Action next in work.GetConsumingEnumerable())
                 next();
-            }
         });
         thread.IsBackground = true;
         thread.SetApartmentState(ApartmentState.STA);
@@ -40,14 +34,12 @@ static class Dialogs
         T result = default(T);
         Exception error = null;
         var done = new ManualResetEvent(false);
-        lock (work)
-            work.Enqueue(() =>
-            {
-                try { result = action(); }
-                catch (Exception e) { error = e; }
-                done.Set();
-            });
-        ready.Set();
+        work.Add(() =>
+        {
+            try { result = action(); }
+            catch (Exception e) { error = e; }
+            done.Set();
+        });
         if (!done.WaitOne(TimeSpan.FromMinutes(2)))
             throw new TimeoutException("The UI thread did not finish");
         if (error != null)

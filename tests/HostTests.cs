@@ -8,24 +8,8 @@ using Microsoft.Win32;
 using MiraTia.Office;
 using Xunit;
 
-/// <summary>The runner loads Courier.dll from a shadow copy; Mono looks for the native stand-ins beside it.</summary>
-static class NativeStandIns
-{
-    static NativeStandIns()
-    {
-        string shadow = Path.GetDirectoryName(typeof(AddinModule).Assembly.Location);
-        foreach (string so in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "lib*.so"))
-            try { File.Copy(so, Path.Combine(shadow, Path.GetFileName(so))); }
-            catch (IOException) { }
-    }
-
-    public static void Ensure() { }
-}
-
 public class HostTests
 {
-    public HostTests() { NativeStandIns.Ensure(); }
-
     [Theory]
     [InlineData("Word", 15, "WordAddin", "TabSave")]
     [InlineData("Excel", 14, "ExcelAddin", "FileSaveAs")]

@@ -8,8 +8,6 @@ using Xunit;
 
 public class WordTests
 {
-    public WordTests() { NativeStandIns.Ensure(); }
-
     [Fact]
     public void NewDocumentProposesItsTextAndSavesThroughTheDialog()
     {
