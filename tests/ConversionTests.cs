@@ -110,6 +110,42 @@ public class ConversionTests
     }
 
     [Fact]
+    public void SaveZipDialogStartsWithTheStoredBoxesAndHidesThemByPolicy()
+    {
+        string doc = Path.GetTempFileName();
+        Func<string> boxes = () =>
+        {
+            string shown = null;
+            Dialogs.Answer(SaveAsZipTests.Connect(doc).Click, Dialogs.Click("Continue"), f =>
+            {
+                shown = Dialogs.Find<CheckBox>(f, "checkBoxConvertPDF").Visible + "," + Dialogs.Find<CheckBox>(f, "checkBoxConvertPDF").Checked
+                    + "," + Dialogs.Find<CheckBox>(f, "checkBoxWatermark").Visible + "," + Dialogs.Find<CheckBox>(f, "checkBoxWatermark").Checked;
+                Dialogs.Click("Cancel")(f);
+            });
+            return shown;
+        };
+        using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\QuavoTor\QuavoTor Courier"))
+        using (RegistryKey policy = Registry.LocalMachine.CreateSubKey(@"Software\Policies\QuavoTor\QuavoTor Courier"))
+        {
+            try
+            {
+                key.SetValue("AutoConvertPDF", 1, RegistryValueKind.DWord);
+                key.SetValue("AutoWatermark", 1, RegistryValueKind.DWord);
+                Assert.Equal("True,True,True,True", boxes());
+                policy.SetValue("DisableConversion", 1, RegistryValueKind.DWord);
+                Assert.Equal("False,False,False,False", boxes());
+            }
+            finally
+            {
+                key.DeleteValue("AutoConvertPDF", false);
+                key.DeleteValue("AutoWatermark", false);
+                policy.DeleteValue("DisableConversion", false);
+                File.Delete(doc);
+            }
+        }
+    }
+
+    [Fact]
     public void CancellingTheWatermarksOptionsUnchecksItsBox()
     {
         var shown = SendZipDialog(true);

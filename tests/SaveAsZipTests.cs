@@ -16,7 +16,7 @@ public class SaveAsZipTests : IDisposable
 
     public void Dispose() { Directory.Delete(dir, true); }
 
-    private static ADXBackstageFastCommandButton Connect(string file)
+    internal static ADXBackstageFastCommandButton Connect(string file)
     {
         return Dialogs.OnUI(() =>
         {

@@ -72,11 +72,14 @@ namespace MiraTia.API
 			else
 				checkEncrypt.Checked = (flags & ConversionFlag.NotifyOnEncrypt) != 0;
 
-			checkBoxConvertPDF.Visible = (flags & ConversionFlag.HidePDFCheckbox) == 0;
-			checkBoxWatermark.Visible = (flags & ConversionFlag.HideWatermarkCheckbox) == 0;
-			checkBoxConvertPDF.Checked = checkBoxConvertPDF.Visible && (flags & ConversionFlag.ConvertPDF) != 0;
+			// Visible reads false until the dialog shows, so the flags decide.
+			bool showPDF = (flags & ConversionFlag.HidePDFCheckbox) == 0;
+			bool showWatermark = (flags & ConversionFlag.HideWatermarkCheckbox) == 0;
+			checkBoxConvertPDF.Visible = showPDF;
+			checkBoxWatermark.Visible = showWatermark;
+			checkBoxConvertPDF.Checked = showPDF && (flags & ConversionFlag.ConvertPDF) != 0;
 			checkBoxWatermark.Enabled = checkBoxConvertPDF.Checked;
-			checkBoxWatermark.Checked = checkBoxConvertPDF.Checked && checkBoxWatermark.Visible && (flags & ConversionFlag.CreateWatermark) != 0;
+			checkBoxWatermark.Checked = checkBoxConvertPDF.Checked && showWatermark && (flags & ConversionFlag.CreateWatermark) != 0;
 		}
 
 		public static bool Show(IntPtr owner, ref string folder, ref string fileName, out string password,
