@@ -119,7 +119,13 @@ public class HostWindow : Form
         {
             var button = new Button { Text = control.Caption, ImageList = control.ImageList, ImageIndex = control.Image,
                 TextImageRelation = TextImageRelation.ImageAboveText, Size = new Size(110, 66), Tag = control };
-            button.Click += (s, e) => { control.Click(); RefreshButtons(); };
+            // Like Office, the host outlives an add-in's exception: it tells it and goes on.
+            button.Click += (s, e) =>
+            {
+                try { control.Click(); }
+                catch (Exception error) { MessageBox.Show(error.ToString(), application); }
+                RefreshButtons();
+            };
             bar.Controls.Add(button);
         }
         VisibleChanged += (s, e) =>
