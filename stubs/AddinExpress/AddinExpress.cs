@@ -17,7 +17,7 @@ namespace AddinExpress.MSO
     [Flags]
     public enum ADXOfficeHostApp { ohaExcel = 1, ohaWord = 2, ohaPowerPoint = 4 }
 
-    public enum ADXRibbonControlPropertyType { ribpCaption, ribpEnabled }
+    public enum ADXRibbonControlPropertyType { ribpEnabled }
 
     public interface IRibbonControl
     {

@@ -74,7 +74,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 {
     public enum PpSaveAsFileType { ppSaveAsPresentation = 1, ppSaveAsDefault = 11 }
 
-    public enum PpFileDialogType { ppFileDialogOpen = 1, ppFileDialogSave = 2 }
+    public enum PpFileDialogType { ppFileDialogSave = 2 }
 
     [ComImport, Guid("5C0E0F3A-9D44-4C1B-8E51-0B7A2F6D1C20"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface _Application
