@@ -74,10 +74,16 @@ namespace OfficeStubs
             {
                 if (dialog.ShowDialog() != DialogResult.OK)
                     return false;
-                WriteTo(dialog.FileName);
-                FullName = Path.GetFullPath(dialog.FileName);
+                SaveAs(dialog.FileName);
                 return true;
             }
+        }
+
+        /// <summary>Writes the document to the file, which becomes its own.</summary>
+        public void SaveAs(string file)
+        {
+            WriteTo(file);
+            FullName = Path.GetFullPath(file);
         }
     }
 
@@ -174,8 +180,7 @@ namespace OfficeStubs
 
         public void Execute()
         {
-            document.WriteTo(chosen);
-            document.FullName = chosen;
+            document.SaveAs(chosen);
         }
     }
 
