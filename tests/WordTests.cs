@@ -49,7 +49,7 @@ public class WordTests
             using (var doc = new WordDocument(null, app, app.ActiveDocument))
             {
                 doc.Initialize();
-                Assert.True(doc.SaveCopyAs(copy));
+                doc.SaveCopyAs(copy);
                 Assert.Equal("saved content", File.ReadAllText(copy));
                 doc.Initialize();
                 Assert.Equal(file, doc.FullName);
