@@ -409,9 +409,9 @@ namespace MiraTia.Office
 				case Microsoft.Office.Interop.Excel.XlFileFormat.xlExcel5:
 					return ".xls";
 				case Microsoft.Office.Interop.Excel.XlFileFormat.xlHtml :
-					return ".xlsb";
+					return ".htm";
 				case Microsoft.Office.Interop.Excel.XlFileFormat.xlXMLSpreadsheet :
-					return ".xlsb";
+					return ".xml";
 				case Microsoft.Office.Interop.Excel.XlFileFormat.xlOpenXMLAddIn:
 					return ".xlam";
 				case Microsoft.Office.Interop.Excel.XlFileFormat.xlOpenXMLTemplate :

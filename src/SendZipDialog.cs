@@ -105,6 +105,10 @@ namespace MiraTia.Office
                 this.checkBoxWatermark.Enabled = true;
                 this.checkBoxWatermark.Checked = settings.AutoWatermark;
             }
+            else
+            {
+                this.checkBoxWatermark.Enabled = false;
+            }
 
             // Keeps the text box's right edge fixed and starts it just after the radio. For
             // example, Right 300, radio Right 120 and margins 3+3 give Left 126 and Width 174.
