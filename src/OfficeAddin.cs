@@ -250,15 +250,12 @@ namespace MiraTia.Office
 						WzSvcProviderIDs.WZSVC_SEL_PROVIDER_DOCWATERMARK);
 				}
 
-				string[] sDest;
 				string[] src = {filename};
 
 				if (!ConversionProgressBar.ShowProgessBar(src, parent, Resource.APP_TITLE, Resource.Courier))
 					return false;
 
-				sDest = src;
-
-				filename = sDest[0];
+				filename = src[0];
 			}
 
 			return true;
