@@ -186,7 +186,7 @@ namespace MiraTia.Office
             else
             {
                 name = textUserName.Text;
-                // This first check rejects any path in the typed text. The check at 658 then tests
+                // This first check rejects any path in the typed text. The second check then tests
                 // the full target path with the final extension.
                 ValidateFileResult r = Misc.ValidateFilespec(name, ValidateFileFlag.VFN_NOPATH);
                 if (r == ValidateFileResult.VFN_OK)
