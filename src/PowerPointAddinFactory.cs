@@ -1,5 +1,3 @@
-using Microsoft.Win32;
-
 using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 
 namespace MiraTia.Office
